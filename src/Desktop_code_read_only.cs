@@ -846,8 +846,7 @@ namespace brideDex
             }
             try
             {
-                Signature = new X509Certificate2();
-                Signature.Import(pKey);
+                Signature = new X509Certificate2(Convert.FromBase64String(pKey));
                 SetCertificateProperties();
                 MessageCode = "ED09";
                 Message = "Got certificate information from public key.";
@@ -865,7 +864,7 @@ namespace brideDex
         {
             Boolean result = false;
             GetCertificateBySerialNo(CertNO);
-            X509Extension xEx = Signature.Extensions["Key Usage"];
+            X509Extension xEx = Signature.Extensions["2.5.29.15"];
             string keyUsage = xEx.Format(true);
             if (keyUsage.Contains("Encipherment"))
             {
@@ -896,15 +895,14 @@ namespace brideDex
 
             try
             {
-                Signature = new X509Certificate2();
-                Signature.Import(Convert.FromBase64String(pKey));
+                Signature = new X509Certificate2(Convert.FromBase64String(pKey));
 
                 X509Store store = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.MaxAllowed);
+                store.Open(OpenFlags.ReadWrite);
                 store.Add(Signature);
                 store.Close();
 
-                X509Extension xEx = Signature.Extensions["Key Usage"];
+                X509Extension xEx = Signature.Extensions["2.5.29.15"];
                 string keyUsage = xEx.Format(true);
                 if (keyUsage.Contains("Encipherment"))
                 {
@@ -995,7 +993,7 @@ namespace brideDex
             else if ((xCert.NotAfter > ServerDate) && (xCert.SignatureAlgorithm.FriendlyName.Contains("256") == true))
             {
                 string certPolicy = string.Empty;
-                X509Extension ext = xCert.Extensions["Certificate Policies"];
+                X509Extension ext = xCert.Extensions["2.5.29.32"];
                 certPolicy = ext.Format(true);
                 if (certPolicy == "" || certPolicy==null)
                 {
@@ -1039,7 +1037,7 @@ namespace brideDex
                     Message = "Digital certificate chain not found.";
                     CertChainCheck = false;
                 }
-                X509Extension xEx = xCert.Extensions["Key Usage"];
+                X509Extension xEx = xCert.Extensions["2.5.29.15"];
                 string keyUsage = xEx.Format(true);
 
                 if (keyUsage.Contains("Encipherment"))
@@ -1171,7 +1169,7 @@ namespace brideDex
             if ((xCert.NotAfter > ServerDate) && (xCert.SignatureAlgorithm.FriendlyName.Contains("256") == true))
             {
                 string certPolicy = string.Empty;
-                X509Extension ext = xCert.Extensions["Certificate Policies"];
+                X509Extension ext = xCert.Extensions["2.5.29.32"];
                 certPolicy = ext.Format(true);
                 if (certPolicy == "" || certPolicy==null)
                 {
@@ -1215,7 +1213,7 @@ namespace brideDex
                     Message = "Digital certificate chain not found.";
                     CertChainCheck = false;
                 }
-                X509Extension xEx = xCert.Extensions["Key Usage"];
+                X509Extension xEx = xCert.Extensions["2.5.29.15"];
                 string keyUsage = xEx.Format(true);
 
                 if (keyUsage.Contains("Encipherment"))
@@ -1290,7 +1288,7 @@ namespace brideDex
         private void SetCertificateProperties()
         {
             string certPolicy = string.Empty;
-            X509Extension ext = Signature.Extensions["Certificate Policies"];
+            X509Extension ext = Signature.Extensions["2.5.29.32"];
             certPolicy = ext.Format(true);
             certPolicy = certPolicy.Trim(Path.GetInvalidPathChars());
             if (certPolicy.Contains("Policy Identifier="))
@@ -1346,7 +1344,7 @@ namespace brideDex
             {
                 if ((x509.NotAfter > System.DateTime.Now) && (x509.SignatureAlgorithm.FriendlyName.Contains("256") == true))
                 {
-                    X509Extension ext = x509.Extensions["Certificate Policies"];
+                    X509Extension ext = x509.Extensions["2.5.29.32"];
                     certClass = ext.Format(true);
                     if (!String.IsNullOrEmpty(certClass))
                     {
@@ -1896,7 +1894,7 @@ namespace brideDex
                     Message = "Certificate found but can not decrypt. Private key missing.";
                 }
 
-                envCms.Decrypt(envCms.RecipientInfos[0]);
+                envCms.Decrypt(envCms.RecipientInfos[0], new X509Certificate2Collection(Signature));
                 return envCms.ContentInfo.Content;
             }
             catch (Exception ex)

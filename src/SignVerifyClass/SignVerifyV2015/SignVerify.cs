@@ -619,7 +619,7 @@ namespace brideDex
                     {
                         SignedCms cms = new SignedCms();
                         //to support unicode
-                        System.Text.Encoding e = System.Text.Encoding.UTF8;
+                        System.Text.Encoding e = System.Text.Encoding.Unicode;
                         try
                         {
                             cms.Decode(Convert.FromBase64String(signedData));
@@ -859,7 +859,7 @@ namespace brideDex
             if (xCert.NotAfter > this.ServerDate && xCert.SignatureAlgorithm.FriendlyName.Contains("256"))
             {
                 string policyOid = string.Empty;
-                X509Extension ext = xCert.Extensions["Certificate Policies"];
+                X509Extension ext = xCert.Extensions["2.5.29.32"];
                 policyOid = ext.Format(true);
                 if (policyOid == "" || policyOid == null)
                 {
@@ -907,7 +907,7 @@ namespace brideDex
                     _chkChain = false;
                 }
                 X509Extension X509Ext = null;
-                X509Ext = (X509Extension)xCert.Extensions["Key Usage"];
+                X509Ext = (X509Extension)xCert.Extensions["2.5.29.15"];
                 string ChkKeyUsage;
                 ChkKeyUsage = X509Ext.Format(true);
                 if (ChkKeyUsage.Contains("Digital"))
@@ -1025,7 +1025,7 @@ namespace brideDex
         private void SetCertificateProperties()
         {
             string policyOid = string.Empty;
-            X509Extension ext = this.Signature.Extensions["Certificate Policies"];
+            X509Extension ext = this.Signature.Extensions["2.5.29.32"];
             policyOid = ext.Format(true);
             policyOid = policyOid.Trim(Path.GetInvalidPathChars());
             if (policyOid.Contains("Policy Identifier="))
@@ -1088,7 +1088,7 @@ namespace brideDex
             {
                 if (x509.NotAfter > this.ServerDate && x509.SignatureAlgorithm.FriendlyName.Contains("256"))
                 {
-                    X509Extension ext = x509.Extensions["Certificate Policies"];
+                    X509Extension ext = x509.Extensions["2.5.29.32"];
                     policyOid = ext.Format(true);
                     if (!string.IsNullOrEmpty(policyOid))
                     {
@@ -1126,7 +1126,7 @@ namespace brideDex
         {
             try
             {
-                X509Extension X509Ext = (X509Extension)x509.Extensions["Key Usage"];
+                X509Extension X509Ext = (X509Extension)x509.Extensions["2.5.29.15"];
                 string Usage = X509Ext.Format(true);
                 this.ChkClassType = Usage;
                 return Usage;
