@@ -863,9 +863,12 @@ namespace brideDex
         public Boolean TestCertificateBySerialNo(string CertNO)
         {
             Boolean result = false;
-            GetCertificateBySerialNo(CertNO);
+            if (!GetCertificateBySerialNo(CertNO))
+            {
+                return false;
+            }
             X509Extension xEx = Signature.Extensions["2.5.29.15"];
-            string keyUsage = xEx.Format(true);
+            string keyUsage = xEx == null ? string.Empty : xEx.Format(true);
             if (keyUsage.Contains("Encipherment"))
             {
                 result = true;
@@ -994,7 +997,7 @@ namespace brideDex
             {
                 string certPolicy = string.Empty;
                 X509Extension ext = xCert.Extensions["2.5.29.32"];
-                certPolicy = ext.Format(true);
+                certPolicy = ext == null ? string.Empty : ext.Format(true);
                 if (certPolicy == "" || certPolicy==null)
                 {
                     IsValidCertForEncOid = false;
@@ -1038,7 +1041,7 @@ namespace brideDex
                     CertChainCheck = false;
                 }
                 X509Extension xEx = xCert.Extensions["2.5.29.15"];
-                string keyUsage = xEx.Format(true);
+                string keyUsage = xEx == null ? string.Empty : xEx.Format(true);
 
                 if (keyUsage.Contains("Encipherment"))
                 {
@@ -1170,7 +1173,7 @@ namespace brideDex
             {
                 string certPolicy = string.Empty;
                 X509Extension ext = xCert.Extensions["2.5.29.32"];
-                certPolicy = ext.Format(true);
+                certPolicy = ext == null ? string.Empty : ext.Format(true);
                 if (certPolicy == "" || certPolicy==null)
                 {
                     IsValidCertForEncOid = false;
@@ -1214,7 +1217,7 @@ namespace brideDex
                     CertChainCheck = false;
                 }
                 X509Extension xEx = xCert.Extensions["2.5.29.15"];
-                string keyUsage = xEx.Format(true);
+                string keyUsage = xEx == null ? string.Empty : xEx.Format(true);
 
                 if (keyUsage.Contains("Encipherment"))
                 {
@@ -1289,13 +1292,13 @@ namespace brideDex
         {
             string certPolicy = string.Empty;
             X509Extension ext = Signature.Extensions["2.5.29.32"];
-            certPolicy = ext.Format(true);
+            certPolicy = ext == null ? string.Empty : ext.Format(true);
             certPolicy = certPolicy.Trim(Path.GetInvalidPathChars());
             if (certPolicy.Contains("Policy Identifier="))
             {
                 certPolicy = certPolicy.Substring(certPolicy.IndexOf("=") + 1, certPolicy.Length - 1 - certPolicy.IndexOf("="));
                 certPolicy = certPolicy.Replace("\r\n", "").Trim();
-                certPolicy = certPolicy.Substring(0, 16);
+                certPolicy = certPolicy.Substring(0, Math.Min(16, certPolicy.Length));
             }
 
             string[] subDetails;
@@ -1382,12 +1385,12 @@ namespace brideDex
         {
             try
             {
-                X509Extension e = x509.Extensions[0];
+                X509Extension e = x509.Extensions["2.5.29.15"];
                 X509KeyUsageExtension ext = (X509KeyUsageExtension)e;
-                ChkClassType = ext.Format(true);
-                ChkClassType = ChkClassType.Trim(Path.GetInvalidPathChars());
+                string issuedFor = ext.Format(true);
+                issuedFor = issuedFor.Trim(Path.GetInvalidPathChars());
 
-                return ChkClassType;
+                return issuedFor;
             }
             catch
             {
@@ -1709,6 +1712,12 @@ namespace brideDex
             {
                 try
                 {
+                    if (!filePath.EndsWith(".pkcs7"))
+                    {
+                        MessageCode = "ED28";
+                        Message = "The encrypted file name must end with .pkcs7.";
+                        return "e";
+                    }
                     byte[] bytes = ReadFully(filePath);
                     byte[] bytesDecoded = DecryptMsg(bytes);
                     if (WriteFromBuffer(filePath.Replace(".pkcs7", string.Empty), bytesDecoded))
@@ -1770,7 +1779,7 @@ namespace brideDex
             }
             else
             {
-                Encoding encoder = Encoding.UTF8;
+                Encoding encoder = Encoding.Unicode;
                 UnicodeEncoding ByteConverter = new UnicodeEncoding();
                 X509Certificate2 Certificate2 = new X509Certificate2();
                 byte[] bytesDecoded;
@@ -1826,7 +1835,7 @@ namespace brideDex
             }
             else
             {
-                Encoding encoder = Encoding.UTF8;
+                Encoding encoder = Encoding.Unicode;
                 UnicodeEncoding ByteConverter = new UnicodeEncoding();
                 X509Certificate2 Certificate2 = new X509Certificate2();
                 byte[] bytesDecoded;
@@ -1922,11 +1931,15 @@ namespace brideDex
                 {
                     Signature = collection[0];
                 }
+                else
+                {
+                    Signature = null;
+                }
                 if (Signature != null)
                 {
                     SetCertificateProperties();
                 }
-                return true;
+                return Signature != null;
             }
             catch (Exception ex)
             {

@@ -6,6 +6,18 @@ namespace brideDex.Tests
     public class CertDialogTests
     {
         [Fact]
+        public void Class3CertificateChosenInTheDialogIsTakenForSigning()
+        {
+            SignVerify sign = new SignVerify { ShowCertDialog = true };
+            using (Timer timer = TestCerts.AnswerDialog(TestCerts.Serial("user384")))
+            {
+                Assert.Equal("Success", sign.GetCertificate());
+            }
+            Assert.Equal(TestCerts.Serial("user384"), sign.CertSerialNo);
+            Assert.Equal("3", sign.CertClass);
+        }
+
+        [Fact]
         public void CertificateChosenInTheDialogIsTakenForEncryption()
         {
             EncryptDecrypt encrypt = new EncryptDecrypt { ShowCertDialog = true };
@@ -14,6 +26,8 @@ namespace brideDex.Tests
                 Assert.Equal("Success", encrypt.GetCertificate());
             }
             Assert.Equal(TestCerts.Serial("user384"), encrypt.CertSerialNo);
+            Assert.Equal("3", encrypt.CertClass);
+            Assert.Contains("Key Encipherment", encrypt.CertIssuedFor);
         }
 
         [Fact]

@@ -31,30 +31,35 @@ namespace brideDex.Tests
 
             Assert.Equal("Success", new EncryptDecrypt().DecryptAnyFile(path + ".pkcs7"));
             Assert.Equal(original, File.ReadAllBytes(path));
+
+            byte[] encryptedFile = File.ReadAllBytes(path + ".pkcs7");
+            File.Move(path + ".pkcs7", path + ".encrypted");
+            Assert.Equal("e", new EncryptDecrypt().DecryptAnyFile(path + ".encrypted"));
+            Assert.Equal(encryptedFile, File.ReadAllBytes(path + ".encrypted"));
         }
 
         [Fact]
         public void DataEncryptedToAnAddressBookCertificateIsDecryptedBack()
         {
-            EncryptDecrypt encrypt = new EncryptDecrypt { SerialNo = TestCerts.Serial("user384"), Content = "secret text" };
+            EncryptDecrypt encrypt = new EncryptDecrypt { SerialNo = TestCerts.Serial("user384"), Content = "secret text: Grüße, नमस्ते" };
             Assert.Equal("Success", encrypt.EncryptAnyData());
             Assert.Equal("ED17", encrypt.MessageCode);
 
             EncryptDecrypt decrypt = new EncryptDecrypt { EncryptedData = encrypt.EncryptedData };
             Assert.Equal("Success", decrypt.DecryptAnyData());
             Assert.Equal("ED22", decrypt.MessageCode);
-            Assert.Equal("secret text", decrypt.Content);
+            Assert.Equal("secret text: Grüße, नमस्ते", decrypt.Content);
         }
 
         [Fact]
         public void MappedCertificateEncryptsForTheSupplier()
         {
-            EncryptDecrypt encrypt = new EncryptDecrypt { SerialNo = TestCerts.Serial("user256"), Content = "secret text" };
+            EncryptDecrypt encrypt = new EncryptDecrypt { SerialNo = TestCerts.Serial("user256"), Content = "secret text: Grüße, नमस्ते" };
             Assert.Equal("Success", encrypt.MapEncryptionCertificate());
 
             EncryptDecrypt decrypt = new EncryptDecrypt { EncryptedData11 = encrypt.EncryptedData11 };
             Assert.Equal("Success", decrypt.DecryptAnyData_Supplier());
-            Assert.Equal("secret text", decrypt.Content);
+            Assert.Equal("secret text: Grüße, नमस्ते", decrypt.Content);
         }
 
         [Fact]
@@ -64,6 +69,8 @@ namespace brideDex.Tests
             Assert.Equal("Success", encrypt.GetCertFromPublicKey(Convert.ToBase64String(TestCerts.Load("user256").RawData)));
             Assert.Equal("ED09", encrypt.MessageCode);
             Assert.Equal("Test user256", encrypt.SubjectCN);
+            Assert.Equal("Success", encrypt.GetCertFromPublicKey(Convert.ToBase64String(TestCerts.Load("nopolicy").RawData)));
+            Assert.Equal("Test nopolicy", encrypt.SubjectCN);
 
             Assert.Equal("e", encrypt.GetCertFromPublicKey(""));
             Assert.Equal("ED08", encrypt.MessageCode);
@@ -87,7 +94,10 @@ namespace brideDex.Tests
             store.Close();
 
             Assert.False(new EncryptDecrypt().TestCertificateByPublicKey(Convert.ToBase64String(TestCerts.Load("nokey").RawData)));
-            Assert.True(new EncryptDecrypt().TestCertificateBySerialNo(cert.SerialNumber));
+            EncryptDecrypt test = new EncryptDecrypt();
+            Assert.True(test.TestCertificateBySerialNo(cert.SerialNumber));
+            Assert.False(test.TestCertificateBySerialNo("0123456789"));
+            Assert.False(new EncryptDecrypt().TestCertificateBySerialNo(TestCerts.Serial("nopolicy")));
         }
 
         [Fact]

@@ -61,6 +61,34 @@ namespace brideDex.Tests
 
             Assert.Equal("Success", new SignVerify().VerifyAnyFile(path + ".p7sec"));
             Assert.Equal(original, File.ReadAllBytes(path));
+
+            byte[] signedFile = File.ReadAllBytes(path + ".p7sec");
+            File.Move(path + ".p7sec", path + ".signed");
+            Assert.Equal("e", new SignVerify().VerifyAnyFile(path + ".signed"));
+            Assert.Equal(signedFile, File.ReadAllBytes(path + ".signed"));
+        }
+
+        [Fact]
+        public void CertificateWithoutPoliciesOrKeyUsageSignsAndVerifies()
+        {
+            SignVerify sign = Chosen("nopolicy");
+            sign.Content = "signed text";
+            Assert.Equal("Success", sign.SignAnyData(true));
+
+            SignVerify verify = new SignVerify { Content = "signed text", SignedData = sign.SignedData };
+            Assert.Equal("Success", verify.VerifyAnyData(sign.SignedData, true));
+            Assert.Equal("Test nopolicy", verify.SubjectCN);
+        }
+
+        [Fact]
+        public void SignatureOfARevokedCertificateIsNotVerified()
+        {
+            SignVerify sign = Chosen("revoked");
+            sign.Content = "signed text";
+            Assert.Equal("Success", sign.SignAnyData(true));
+
+            Assert.Equal("e", sign.VerifyAnyData(sign.SignedData, true));
+            Assert.Equal("SV11", sign.MessageCode);
         }
 
         [Fact]

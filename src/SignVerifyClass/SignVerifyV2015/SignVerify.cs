@@ -301,7 +301,7 @@ namespace brideDex
                 {
                     this.ServerDate = DateTime.Now;
                 }
-                this.ChkClassType = "2";
+                this.ChkClassType = "3";
                 this.ChkChain = true;
 
 
@@ -860,7 +860,7 @@ namespace brideDex
             {
                 string policyOid = string.Empty;
                 X509Extension ext = xCert.Extensions["2.5.29.32"];
-                policyOid = ext.Format(true);
+                policyOid = ext == null ? string.Empty : ext.Format(true);
                 if (policyOid == "" || policyOid == null)
                 {
                     _chkClass3 = false;
@@ -909,7 +909,7 @@ namespace brideDex
                 X509Extension X509Ext = null;
                 X509Ext = (X509Extension)xCert.Extensions["2.5.29.15"];
                 string ChkKeyUsage;
-                ChkKeyUsage = X509Ext.Format(true);
+                ChkKeyUsage = X509Ext == null ? string.Empty : X509Ext.Format(true);
                 if (ChkKeyUsage.Contains("Digital"))
                 {
                     _chkUsage = true;
@@ -1026,13 +1026,13 @@ namespace brideDex
         {
             string policyOid = string.Empty;
             X509Extension ext = this.Signature.Extensions["2.5.29.32"];
-            policyOid = ext.Format(true);
+            policyOid = ext == null ? string.Empty : ext.Format(true);
             policyOid = policyOid.Trim(Path.GetInvalidPathChars());
             if (policyOid.Contains("Policy Identifier="))
             {
                 policyOid = policyOid.Substring(policyOid.IndexOf("=") + 1, policyOid.Length - 1 - policyOid.IndexOf("="));
                 policyOid = policyOid.Replace("\r\n", "").Trim();
-                policyOid = policyOid.Substring(0, 16);
+                policyOid = policyOid.Substring(0, Math.Min(16, policyOid.Length));
 
             }
 
@@ -1128,7 +1128,6 @@ namespace brideDex
             {
                 X509Extension X509Ext = (X509Extension)x509.Extensions["2.5.29.15"];
                 string Usage = X509Ext.Format(true);
-                this.ChkClassType = Usage;
                 return Usage;
             }
             catch
@@ -1145,13 +1144,14 @@ namespace brideDex
             return new string(charArray);
         }
 
-        //build the certificate chain of every signer, at the time of signing when it is given
+        //build the certificate chain of every signer, at the time of signing when it is given; a revoked
+        //certificate fails, one whose revocation list can not be had passes
         private static void CheckSignerChains(SignedCms cms)
         {
             foreach (SignerInfo signerInfo in cms.SignerInfos)
             {
                 X509Chain chain = new X509Chain();
-                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
                 chain.ChainPolicy.ExtraStore.AddRange(cms.Certificates);
                 foreach (CryptographicAttributeObject attribute in signerInfo.SignedAttributes)
                 {
@@ -1164,7 +1164,8 @@ namespace brideDex
                         }
                     }
                 }
-                if (signerInfo.Certificate == null || !chain.Build(signerInfo.Certificate))
+                if (signerInfo.Certificate == null || (!chain.Build(signerInfo.Certificate)
+                    && chain.ChainStatus.Any(status => (status.Status & ~(X509ChainStatusFlags.RevocationStatusUnknown | X509ChainStatusFlags.OfflineRevocation)) != 0)))
                 {
                     throw new CryptographicException("The signer certificate chain could not be validated.");
                 }
@@ -1315,6 +1316,12 @@ namespace brideDex
                 this.Message = string.Empty;
                 try
                 {
+                    if (!filePath.EndsWith(".p7sec"))
+                    {
+                        this.MessageCode = "SV23";
+                        this.Message = "The signed file name must end with .p7sec.";
+                        return "e";
+                    }
                     byte[] byteContent = ReadFully(filePath), signContent;
                     try
                     {
