@@ -337,7 +337,7 @@ namespace brideDex
                     //finally check whether digital signature retreived is not null
                     if (this.Signature != null)
                     {
-                        if (Convert.ToDateTime(this.Signature.NotAfter) < this.ServerDate || Convert.ToDateTime(this.Signature.NotBefore) > this.ServerDate)
+                        if (this.Signature.NotAfter < this.ServerDate || this.Signature.NotBefore > this.ServerDate)
                         {
                             this.MessageCode = "SV03";
                             this.Message = "Certificate date is not valid and can not be used.";
@@ -701,7 +701,6 @@ namespace brideDex
         /// <returns>True/False</returns>
         private bool PromptForSignature()
         {
-            X509Certificate2 gCert = null;
             X509Store stMy = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             X509Certificate2Collection fcollection = null;
 
@@ -792,7 +791,6 @@ namespace brideDex
             }
             finally
             {
-                gCert = null;
                 stMy = null;
                 fcollection = null;
             }
@@ -810,7 +808,6 @@ namespace brideDex
             bool _chkClass3 = false;
             bool _chkUsage = false;
             bool _chkChain = false;
-            bool _chk1024 = false;
 
             if (!xCert.HasPrivateKey)
             {
@@ -822,30 +819,19 @@ namespace brideDex
                 return false;
             }
 
-            string strSubjectCheck = xCert.Subject.Replace("\"", "");
-            if (strSubjectCheck.Contains("O=Personal").ToString().ToLower().Trim() == "o=personal")
-            {
-                _chk1024 = false;
-            }
-            else
-            {
-                _chk1024 = true;
-            }
-
             foreach (X509Extension extension in xCert.Extensions)
             {
                 Console.WriteLine(extension.Oid.FriendlyName + "(" + extension.Oid.Value + ")");
                 if (extension.Oid.FriendlyName == "Authority Key Identifier" && extension.Oid.Value == "2.5.29.35")
                 {
                     string strFormat = extension.Format(true);
-                    strFormat = strFormat.ToString().ToUpper().Trim();
+                    strFormat = strFormat.ToUpper().Trim();
                     string[] strArr = strFormat.Split('=');
-                    string str1 = strArr[0].ToString().ToUpper().Trim().Replace(" ", "");
-                    string str2 = strArr[1].ToString().ToUpper().Trim().Replace(" ", "");
+                    string aki = strArr[1].ToUpper().Trim().Replace(" ", "");
                     bool _authKeyB = false;
                     foreach (string st in this.AKIArray)
                     {
-                        if (st == str2)
+                        if (st == aki)
                         {
                             _authKeyB = true;
                         }
@@ -906,10 +892,8 @@ namespace brideDex
                     this.Message = "Digital certificate chain not found.";
                     _chkChain = false;
                 }
-                X509Extension X509Ext = null;
-                X509Ext = (X509Extension)xCert.Extensions["2.5.29.15"];
-                string ChkKeyUsage;
-                ChkKeyUsage = X509Ext == null ? string.Empty : X509Ext.Format(true);
+                X509Extension X509Ext = xCert.Extensions["2.5.29.15"];
+                string ChkKeyUsage = X509Ext == null ? string.Empty : X509Ext.Format(true);
                 if (ChkKeyUsage.Contains("Digital"))
                 {
                     _chkUsage = true;
@@ -1001,11 +985,9 @@ namespace brideDex
                 objStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 objStore.Open(OpenFlags.MaxAllowed);
                 objCerts = objStore.Certificates.Find(X509FindType.FindBySerialNumber, this.SerialNo.Trim().ToUpper(), false);
-                X509Certificate2 CertToBeInserted = null;
                 if (objCerts.Count > 0)
                 {
-                    CertToBeInserted = objCerts[0];
-                    this.Signature = CertToBeInserted;
+                    this.Signature = objCerts[0];
                     return true;
                 }
                 return false;
@@ -1041,9 +1023,7 @@ namespace brideDex
             string[] subjecttemp;
             string subjectName = this.Signature.Subject;
 
-            string subname = subjectName;
-
-            subjecttemp = subname.Split(',');
+            subjecttemp = subjectName.Split(',');
             for (int a = 0; a < subjecttemp.Length - 1; a++)
             {
                 if (subjecttemp[a].Trim().Contains("CN="))
@@ -1126,9 +1106,7 @@ namespace brideDex
         {
             try
             {
-                X509Extension X509Ext = (X509Extension)x509.Extensions["2.5.29.15"];
-                string Usage = X509Ext.Format(true);
-                return Usage;
+                return x509.Extensions["2.5.29.15"].Format(true);
             }
             catch
             {
@@ -1325,7 +1303,7 @@ namespace brideDex
                     byte[] byteContent = ReadFully(filePath), signContent;
                     try
                     {
-                        signContent = VerifyFiileContent(null, byteContent, false);
+                        signContent = VerifyFileContent(null, byteContent, false);
                     }
                     catch (Exception exVerify)
                     {
@@ -1411,7 +1389,7 @@ namespace brideDex
         /// <param name="signedByteContent"></param>
         /// <param name="sMode"></param>
         /// <returns></returns>
-        private byte[] VerifyFiileContent(byte[] byteContent, byte[] signedByteContent, bool sMode)
+        private byte[] VerifyFileContent(byte[] byteContent, byte[] signedByteContent, bool sMode)
         {
             try
             {
