@@ -23,7 +23,7 @@ namespace brideDex
         /// </summary>
         private string _encryptedData;
 
-        private string _encryptedData1;
+        private string _mappedEncryptedData;
 
         public string[] AKIArrayenc = new string[100];
 
@@ -151,9 +151,9 @@ namespace brideDex
         private static string AllowOnly = "";
 
         /// <summary>
-        /// Gets or sets the ______ subject CN.
+        /// Gets or sets the subject CN.
         /// </summary>
-        /// <value>The ______ subject CN.</value>
+        /// <value>The subject CN.</value>
         public string SubjectCN
         {
             get { return _SubjectCN; }
@@ -161,9 +161,9 @@ namespace brideDex
         }
 
         /// <summary>
-        /// Gets or sets the ______ subject DN.
+        /// Gets or sets the subject DN.
         /// </summary>
-        /// <value>The ______ subject DN.</value>
+        /// <value>The subject DN.</value>
         public string SubjectDN
         {
             get { return _SubjectDN; }
@@ -233,13 +233,13 @@ namespace brideDex
         }
 
         /// <summary>
-        /// Gets or sets the encrypted data1.
+        /// Gets or sets the data that MapEncryptionCertificate encrypted.
         /// </summary>
-        /// <value>The encrypted data1.</value>
+        /// <value>The data that MapEncryptionCertificate encrypted.</value>
         public string EncryptedData11
         {
-            get { return _encryptedData1; }
-            set { _encryptedData1 = value; }
+            get { return _mappedEncryptedData; }
+            set { _mappedEncryptedData = value; }
         }
 
         /// <summary>
@@ -695,7 +695,7 @@ namespace brideDex
                     if (dialog.Xcertno != "")
                     {
                         SerialNo = dialog.Xcertno;
-                        bool getCertBySerialNo = GetCertificateBySerialNo1();
+                        bool getCertBySerialNo = GetEncryptionCertificateBySerialNo();
                         if (getCertBySerialNo)
                         {
                             return true;
@@ -789,11 +789,11 @@ namespace brideDex
         }
 
         /// <summary>
-        /// Gets the certificate by serial no1.
+        /// Gets the encryption certificate by serial no.
         /// </summary>
         /// <returns>System.Boolean.</returns>
         /// <exception cref="System.Exception"></exception>
-        private bool GetCertificateBySerialNo1()
+        private bool GetEncryptionCertificateBySerialNo()
         {
             if (!String.IsNullOrEmpty(AllowOnly))
             {
@@ -931,15 +931,15 @@ namespace brideDex
         /// <returns>System.Boolean.</returns>
         private bool CertMandatoryChecksForMapping(X509Certificate2 xCert, int requestNO)
         {
-            SignVerify sign_vObj = new SignVerify();
-            AKIArrayenc = sign_vObj.GETAKI();
+            SignVerify signVerify = new SignVerify();
+            AKIArrayenc = signVerify.GETAKI();
 
             bool IsValidCertForEncOid = false;
             bool keyUsageEncipherment = false;
             bool CertChainCheck = false;
             bool IsNotValidCert = false;
 
-            string[] c = { };
+            string[] akiParts = { };
 
             String SubjectDetails = xCert.Subject;
             SubjectDetails = SubjectDetails.Replace("\"", "");
@@ -958,13 +958,13 @@ namespace brideDex
                 Console.WriteLine(extension.Oid.FriendlyName + "(" + extension.Oid.Value + ")");
                 if ((extension.Oid.FriendlyName == "Authority Key Identifier") && (extension.Oid.Value == "2.5.29.35"))
                 {
-                    String AKsi = extension.Format(true);
-                    AKsi = AKsi.ToString().ToUpper().Trim();
+                    String akiText = extension.Format(true);
+                    akiText = akiText.ToString().ToUpper().Trim();
 
-                    c = AKsi.Split('=');
+                    akiParts = akiText.Split('=');
 
-                    c[0].ToString().ToUpper().Trim().Replace(" ", "");
-                    string aki = c[1].ToString().ToUpper().Trim().Replace(" ", "");
+                    akiParts[0].ToString().ToUpper().Trim().Replace(" ", "");
+                    string aki = akiParts[1].ToString().ToUpper().Trim().Replace(" ", "");
                     bool isValid = false;
 
                     foreach(string akiEach in AKIArrayenc){
@@ -1118,15 +1118,15 @@ namespace brideDex
         /// <returns>System.Boolean.</returns>
         private bool CertMandatoryChecksForEnc(X509Certificate2 xCert, int requestNO)
         {
-            SignVerify sign_vObj = new SignVerify();
-            AKIArrayenc = sign_vObj.GETAKI();
+            SignVerify signVerify = new SignVerify();
+            AKIArrayenc = signVerify.GETAKI();
 
             bool IsValidCertForEncOid = false;
             bool keyUsageEncipherment = false;
             bool CertChainCheck = false;
             bool IsNotValidCert = false;
 
-            string[] c = { };
+            string[] akiParts = { };
 
             String SubjectDetails = xCert.Subject;
             SubjectDetails = SubjectDetails.Replace("\"", "");
@@ -1145,13 +1145,13 @@ namespace brideDex
                 Console.WriteLine(extension.Oid.FriendlyName + "(" + extension.Oid.Value + ")");
                 if ((extension.Oid.FriendlyName == "Authority Key Identifier") && (extension.Oid.Value == "2.5.29.35"))
                 {
-                    String AKsi = extension.Format(true);
-                    AKsi = AKsi.ToString().ToUpper().Trim();
+                    String akiText = extension.Format(true);
+                    akiText = akiText.ToString().ToUpper().Trim();
 
-                    c = AKsi.Split('=');
+                    akiParts = akiText.Split('=');
 
-                    c[0].ToString().ToUpper().Trim().Replace(" ", "");
-                    string aki = c[1].ToString().ToUpper().Trim().Replace(" ", "");
+                    akiParts[0].ToString().ToUpper().Trim().Replace(" ", "");
+                    string aki = akiParts[1].ToString().ToUpper().Trim().Replace(" ", "");
                     bool isValid = false;
 
                     foreach (string akiEach in AKIArrayenc)
@@ -1527,7 +1527,7 @@ namespace brideDex
                     }
                     else
                     {
-                        if (!GetCertificateBySerialNo1())
+                        if (!GetEncryptionCertificateBySerialNo())
                         {
                             MessageCode = "ED03";
                             Message = "There was some problem in accessing the digital signature by serial number.";
