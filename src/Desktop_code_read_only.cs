@@ -529,8 +529,8 @@ namespace brideDex
                 }
                 if (Signature != null)
                 {
-                    if ((Convert.ToDateTime(Signature.NotAfter) < DateTime.Now)
-                        || (Convert.ToDateTime(Signature.NotBefore) > DateTime.Now))
+                    if ((Signature.NotAfter < DateTime.Now)
+                        || (Signature.NotBefore > DateTime.Now))
                     {
                         MessageCode = "ED04";
                         Message = "Certificate date is not valid and can not be used.";
@@ -557,16 +557,15 @@ namespace brideDex
         /// <exception cref="System.Exception"></exception>
         private bool PromptForSignatureForMapping()
         {
-            X509Certificate2 SignCert = null;
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             X509Certificate2Collection collection = null;
             try
             {
                 store.Open(OpenFlags.ReadOnly);
-                collection = (X509Certificate2Collection)store.Certificates;
+                collection = store.Certificates;
                 if (!String.IsNullOrEmpty(SerialNo))
                 {
-                    collection = (X509Certificate2Collection)store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
+                    collection = store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
                 }
                 int certCount = collection.Count;
                 for (int i = collection.Count - 1; i >= 0; i--)
@@ -629,7 +628,7 @@ namespace brideDex
                     MessageCode = "ED04";
                     Message = "There is no Valid Class 3 digital certificate in the system Or the digital certificate is expired.";
                 }
-                Signature = SignCert;
+                Signature = null;
                 return true;
             }
             catch (Exception ex)
@@ -640,7 +639,6 @@ namespace brideDex
             }
             finally
             {
-                SignCert = null;
                 store = null;
                 collection = null;
             }
@@ -653,27 +651,24 @@ namespace brideDex
         /// <exception cref="System.Exception"></exception>
         private bool PromptForSignatureForEnc()
         {
-            X509Certificate2 SignCert = null;
             X509Store encstore = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
             X509Certificate2Collection collection = null;
             try
             {
                 encstore.Open(OpenFlags.ReadOnly);
-                collection = (X509Certificate2Collection)encstore.Certificates;
+                collection = encstore.Certificates;
                 if (!String.IsNullOrEmpty(SerialNo))
                 {
-                    collection = (X509Certificate2Collection)encstore.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
+                    collection = encstore.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
                 }
                 int certCount = collection.Count;
                 for (int i = collection.Count - 1; i >= 0; i--)
                 {
-                    bool chkCertOid = false;
                     if (certCount == 1)
                     {
                         if (!CertMandatoryChecksForEnc(collection[i], 1))
                         {
                             collection.RemoveAt(i);
-                            chkCertOid = true;
                             continue;
                         }
                     }
@@ -682,7 +677,6 @@ namespace brideDex
                         if (!CertMandatoryChecksForEnc(collection[i], 0))
                         {
                             collection.RemoveAt(i);
-                            chkCertOid = true;
                             continue;
                         }
                     }
@@ -734,7 +728,6 @@ namespace brideDex
             }
             finally
             {
-                SignCert = null;
                 encstore = null;
                 collection = null;
             }
@@ -763,13 +756,10 @@ namespace brideDex
             {
                 store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.MaxAllowed);
-                collection = (X509Certificate2Collection)store.Certificates;
-                collection = (X509Certificate2Collection)store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
-                X509Certificate2 cert1 = null;
+                collection = store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
                 if (collection.Count > 0)
                 {
-                    cert1 = collection[0];
-                    Signature = cert1;
+                    Signature = collection[0];
                     return true;
                 }
                 else
@@ -807,12 +797,10 @@ namespace brideDex
             {
                 X509Store store = new X509Store(StoreName.AddressBook, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.MaxAllowed);
-                X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
-                X509Certificate2 cert1 = null;
+                X509Certificate2Collection collection = store.Certificates.Find(X509FindType.FindBySerialNumber, SerialNo.Trim().ToUpper(), false);
                 if (collection.Count > 0)
                 {
-                    cert1 = collection[0];
-                    Signature = cert1;
+                    Signature = collection[0];
                     return true;
                 }
                 else
@@ -937,21 +925,8 @@ namespace brideDex
             bool IsValidCertForEncOid = false;
             bool keyUsageEncipherment = false;
             bool CertChainCheck = false;
-            bool IsNotValidCert = false;
 
             string[] akiParts = { };
-
-            String SubjectDetails = xCert.Subject;
-            SubjectDetails = SubjectDetails.Replace("\"", "");
-            if (SubjectDetails.Contains("O=Personal").ToString().ToLower().Trim() == "o=personal")
-            {
-                IsNotValidCert = false;
-            }
-            else
-            {
-                IsNotValidCert = true;
-            }
-
 
             foreach (X509Extension extension in xCert.Extensions)
             {
@@ -959,12 +934,11 @@ namespace brideDex
                 if ((extension.Oid.FriendlyName == "Authority Key Identifier") && (extension.Oid.Value == "2.5.29.35"))
                 {
                     String akiText = extension.Format(true);
-                    akiText = akiText.ToString().ToUpper().Trim();
+                    akiText = akiText.ToUpper().Trim();
 
                     akiParts = akiText.Split('=');
 
-                    akiParts[0].ToString().ToUpper().Trim().Replace(" ", "");
-                    string aki = akiParts[1].ToString().ToUpper().Trim().Replace(" ", "");
+                    string aki = akiParts[1].ToUpper().Trim().Replace(" ", "");
                     bool isValid = false;
 
                     foreach(string akiEach in AKIArrayenc){
@@ -1124,21 +1098,8 @@ namespace brideDex
             bool IsValidCertForEncOid = false;
             bool keyUsageEncipherment = false;
             bool CertChainCheck = false;
-            bool IsNotValidCert = false;
 
             string[] akiParts = { };
-
-            String SubjectDetails = xCert.Subject;
-            SubjectDetails = SubjectDetails.Replace("\"", "");
-            if (SubjectDetails.Contains("O=Personal").ToString().ToLower().Trim() == "o=personal")
-            {
-                IsNotValidCert = false;
-            }
-            else
-            {
-                IsNotValidCert = true;
-            }
-
 
             foreach (X509Extension extension in xCert.Extensions)
             {
@@ -1146,12 +1107,11 @@ namespace brideDex
                 if ((extension.Oid.FriendlyName == "Authority Key Identifier") && (extension.Oid.Value == "2.5.29.35"))
                 {
                     String akiText = extension.Format(true);
-                    akiText = akiText.ToString().ToUpper().Trim();
+                    akiText = akiText.ToUpper().Trim();
 
                     akiParts = akiText.Split('=');
 
-                    akiParts[0].ToString().ToUpper().Trim().Replace(" ", "");
-                    string aki = akiParts[1].ToString().ToUpper().Trim().Replace(" ", "");
+                    string aki = akiParts[1].ToUpper().Trim().Replace(" ", "");
                     bool isValid = false;
 
                     foreach (string akiEach in AKIArrayenc)
@@ -1385,8 +1345,7 @@ namespace brideDex
         {
             try
             {
-                X509Extension e = x509.Extensions["2.5.29.15"];
-                X509KeyUsageExtension ext = (X509KeyUsageExtension)e;
+                X509Extension ext = x509.Extensions["2.5.29.15"];
                 string issuedFor = ext.Format(true);
                 issuedFor = issuedFor.Trim(Path.GetInvalidPathChars());
 
@@ -1638,8 +1597,8 @@ namespace brideDex
                 }
                 if (Signature != null)
                 {
-                    if ((Convert.ToDateTime(Signature.NotAfter) < DateTime.Now)
-                        || (Convert.ToDateTime(Signature.NotBefore) > DateTime.Now))
+                    if ((Signature.NotAfter < DateTime.Now)
+                        || (Signature.NotBefore > DateTime.Now))
                     {
                         MessageCode = "ED04";
                         Message = "Certificate date is not valid and can not be used.";
@@ -1780,14 +1739,12 @@ namespace brideDex
             else
             {
                 Encoding encoder = Encoding.Unicode;
-                UnicodeEncoding ByteConverter = new UnicodeEncoding();
-                X509Certificate2 Certificate2 = new X509Certificate2();
                 byte[] bytesDecoded;
                 try
                 {
                     bytesDecoded = Convert.FromBase64String(EncryptedData);
                     byte[] bytes = DecryptMsg(bytesDecoded);
-                    Content = encoder.GetString(bytes).ToString().Replace("\0", string.Empty);
+                    Content = encoder.GetString(bytes).Replace("\0", string.Empty);
                     MessageCode = "ED22";
                     Message = "Content Decrypted Successfully.";
                     return "Success";
@@ -1805,15 +1762,11 @@ namespace brideDex
                         Message = "Decryption failed. Details : " + ex.Message;
                     }
 
-                    ByteConverter = null;
-                    Certificate2 = null;
                     bytesDecoded = null;
                     return "Error";
                 }
                 finally
                 {
-                    ByteConverter = null;
-                    Certificate2 = null;
                     bytesDecoded = null;
                 }
             }
@@ -1836,14 +1789,12 @@ namespace brideDex
             else
             {
                 Encoding encoder = Encoding.Unicode;
-                UnicodeEncoding ByteConverter = new UnicodeEncoding();
-                X509Certificate2 Certificate2 = new X509Certificate2();
                 byte[] bytesDecoded;
                 try
                 {
                     bytesDecoded = Convert.FromBase64String(EncryptedData11);
                     byte[] bytes = DecryptMsg(bytesDecoded);
-                    Content = encoder.GetString(bytes).ToString().Replace("\0", string.Empty);
+                    Content = encoder.GetString(bytes).Replace("\0", string.Empty);
                     MessageCode = "ED22";
                     Message = "Content Decrypted Successfully.";
                     return "Success";
@@ -1861,15 +1812,11 @@ namespace brideDex
                         Message = "Decryption failed. Details : " + ex.Message;
                     }
 
-                    ByteConverter = null;
-                    Certificate2 = null;
                     bytesDecoded = null;
                     return "Error";
                 }
                 finally
                 {
-                    ByteConverter = null;
-                    Certificate2 = null;
                     bytesDecoded = null;
                 }
             }
@@ -1888,7 +1835,6 @@ namespace brideDex
                 EnvelopedCms envCms = new EnvelopedCms();
                 envCms.Decode(encodedEnvelopedCms);
                 X509IssuerSerial ris = (X509IssuerSerial)envCms.RecipientInfos[0].RecipientIdentifier.Value;
-                string issuer = ris.IssuerName;
                 string serial = ris.SerialNumber;
 
                 if (!GetCertificateBySerialNo(serial))
@@ -1924,8 +1870,7 @@ namespace brideDex
             {
                 store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.ReadOnly);
-                collection = (X509Certificate2Collection)store.Certificates;
-                collection = (X509Certificate2Collection)store.Certificates.Find(X509FindType.FindBySerialNumber, srNo.Trim().ToUpper(), false);
+                collection = store.Certificates.Find(X509FindType.FindBySerialNumber, srNo.Trim().ToUpper(), false);
 
                 if (collection.Count > 0)
                 {
